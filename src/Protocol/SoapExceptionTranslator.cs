@@ -4,8 +4,6 @@ using Intuit.Spc.Foundations.Portability;
 using Intuit.Spc.Foundations.Portability.Reflect;
 using Intuit.Spc.Foundations.Primary.Logging;
 
-using CoreExc = Intuit.Spc.Oip.Messaging.Client.Core.Exception;
-using PortabilityExc = Intuit.Spc.Foundations.Portability.Exception;
 using ExtExc = Intuit.Spc.Oip.Messaging.Client.Externalapi.Exception;
 
 namespace Intuit.Spc.Oip.Messaging.Client.Protocol {

@@ -4,7 +4,6 @@ using Intuit.Spc.Foundations.Portability.Collections;
 using Intuit.Spc.Foundations.Primary.Logging;
 using Intuit.Spc.Oip.Messaging.Client.Core.Persistence;
 using Intuit.Spc.Oip.Messaging.Client.Core.Transfer;
-using Intuit.Spc.Oip.Messaging.Client.Externalapi.Definition.Transfer;
 using Intuit.Spc.Oip.Messaging.Client.Externalapi.Transfer;
 using Intuit.Spc.Oip.Messaging.Client.Externalapi.Util;
 

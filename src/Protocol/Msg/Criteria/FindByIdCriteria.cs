@@ -1,7 +1,6 @@
 using System;
 
 using Intuit.Spc.Foundations.Primary.Logging;
-using CoreExc = Intuit.Spc.Oip.Messaging.Client.Core.Exception;
 
 
 namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Criteria {

@@ -1,0 +1,5 @@
+namespace Intuit.Spc.Oip.Messaging.Client.Externalapi.DataTransfer {
+    /// <summary>A download job described by the caller, to be added to an ITransferBroker.</summary>
+    public interface INewDownloadJob {
+    }
+}

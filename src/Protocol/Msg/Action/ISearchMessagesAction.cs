@@ -1,0 +1,5 @@
+namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Action {
+    /// <summary>Finds messages on the server.</summary>
+    public interface ISearchMessagesAction : IMessagingAction {
+    }
+}
