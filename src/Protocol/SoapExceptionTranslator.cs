@@ -34,6 +34,9 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol {
 		public virtual string XMLString {
 			set {
 				mXmlString = value;
+				if (value.Length > 0) {
+					mObservedClassName = DeriveClassNameFromXml(value);
+				}
 			}
 			get {
 				return mXmlString;
