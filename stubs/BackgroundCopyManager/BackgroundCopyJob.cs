@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Text.RegularExpressions;
 using System.Threading;
 
 namespace BackgroundCopyManager
@@ -76,20 +75,13 @@ namespace BackgroundCopyManager
         }
 
         /// <summary>
-        /// Adds an http(s) file; its temporary file goes in the directory of the local name.
+        /// Adds a file; its temporary file goes in the directory of the local name.
         /// </summary>
         public void AddFile(string remoteUrl, string localName)
         {
-            Uri remote = new Uri(remoteUrl);
-            if (remote.Scheme != Uri.UriSchemeHttp && remote.Scheme != Uri.UriSchemeHttps)
-                throw new ArgumentException("Only http and https files can be downloaded: " + remoteUrl);
             string directory = Path.GetDirectoryName(Path.GetFullPath(localName));
             string tempName = Path.Combine(directory, "BIT" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant() + ".tmp");
-            lock (mLock)
-            {
-                CheckActive();
-                mFiles.Add(new BackgroundCopyFile(mLock, remoteUrl, localName, tempName));
-            }
+            lock (mLock) mFiles.Add(new BackgroundCopyFile(mLock, remoteUrl, localName, tempName));
         }
 
         public void EnumFiles(out IEnumBackgroundCopyFiles files)
@@ -104,7 +96,6 @@ namespace BackgroundCopyManager
         {
             lock (mLock)
             {
-                CheckActive();
                 if (mState != BG_JOB_STATE.BG_JOB_STATE_SUSPENDED && mState != BG_JOB_STATE.BG_JOB_STATE_ERROR)
                     return;
                 int run = ++mRun;
@@ -122,11 +113,7 @@ namespace BackgroundCopyManager
         /// </summary>
         public void Suspend()
         {
-            lock (mLock)
-            {
-                CheckActive();
-                Stop(BG_JOB_STATE.BG_JOB_STATE_SUSPENDED);
-            }
+            lock (mLock) Stop(BG_JOB_STATE.BG_JOB_STATE_SUSPENDED);
         }
 
         /// <summary>
@@ -136,7 +123,6 @@ namespace BackgroundCopyManager
         {
             lock (mLock)
             {
-                CheckActive();
                 Stop(BG_JOB_STATE.BG_JOB_STATE_CANCELLED);
                 foreach (BackgroundCopyFile file in mFiles)
                 {
@@ -153,7 +139,6 @@ namespace BackgroundCopyManager
         {
             lock (mLock)
             {
-                CheckActive();
                 Stop(BG_JOB_STATE.BG_JOB_STATE_ACKNOWLEDGED);
                 foreach (BackgroundCopyFile file in mFiles)
                 {
@@ -163,12 +148,6 @@ namespace BackgroundCopyManager
                 }
             }
             BackgroundCopyManagerClass.Remove(this);
-        }
-
-        private void CheckActive()
-        {
-            if (mState == BG_JOB_STATE.BG_JOB_STATE_CANCELLED || mState == BG_JOB_STATE.BG_JOB_STATE_ACKNOWLEDGED)
-                throw new InvalidOperationException("The job is " + mState + ".");
         }
 
         /// <summary>
@@ -223,7 +202,7 @@ namespace BackgroundCopyManager
                 if (mProxyUsage == BG_JOB_PROXY_USAGE.BG_JOB_PROXY_USAGE_NO_PROXY)
                     request.Proxy = null;
                 else if (mProxyUsage == BG_JOB_PROXY_USAGE.BG_JOB_PROXY_USAGE_OVERRIDE)
-                    request.Proxy = CreateProxy();
+                    request.Proxy = new WebProxy(mProxyList.Split(' ')[0]);
                 if (mNoProgressTimeout > 0)
                     request.Timeout = request.ReadWriteTimeout = (int)Math.Min(mNoProgressTimeout * 1000L, int.MaxValue);
                 lock (mLock)
@@ -288,18 +267,6 @@ namespace BackgroundCopyManager
                     if (file.Progress.Completed == 0 && File.Exists(file.TempName)) File.Delete(file.TempName);
                 }
             }
-        }
-
-        /// <summary>
-        /// The OVERRIDE proxy: the first of the proxy list, bypassing the hosts of the bypass list.
-        /// </summary>
-        private WebProxy CreateProxy()
-        {
-            char[] separators = { ' ', ';', ',' };
-            string[] bypass = (mBypassList ?? "").Split(separators, StringSplitOptions.RemoveEmptyEntries);
-            WebProxy proxy = new WebProxy(mProxyList.Split(separators, StringSplitOptions.RemoveEmptyEntries)[0], Array.IndexOf(bypass, "<local>") >= 0);
-            proxy.BypassList = Array.ConvertAll(Array.FindAll(bypass, host => host != "<local>"), host => Regex.Escape(host).Replace("\\*", ".*"));
-            return proxy;
         }
 
         /// <summary>
