@@ -85,6 +85,10 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
                 }
 
                 DownloadFileImpl downFile = (DownloadFileImpl)currentJob.Files.GetItem(i);
+                if (downFile.BytesTransferred == downFile.BytesTotal)
+                {
+                    continue; // already transferred before a suspend
+                }
                 if (mActiveJobs.Size == 0 || currentJob != mActiveJobs.GetItem(0))
                 {
                     sLogger.Debug("job being downlaoded is not longer the current job");
