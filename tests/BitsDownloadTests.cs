@@ -34,7 +34,7 @@ namespace Backend.Tests {
             string id = broker.AddJob(NewJob(DownloadPriorityEnum.NORMAL, "a.bin", "b.bin")).ID;
 
             broker.ResumeJob(id);
-            WaitUntil(() => Job(broker, id).Status == DownloadJobStateEnum.READY_FOR_READ, "READY_FOR_READ");
+            Waiting.Until(() => Job(broker, id).Status == DownloadJobStateEnum.READY_FOR_READ, "READY_FOR_READ");
             broker.FinalizeJob(id);
 
             Assert.Equal(a, File.ReadAllBytes(Local("a.bin")));
@@ -51,7 +51,7 @@ namespace Backend.Tests {
             DownloadFileImpl missing = job.Files.GetItem(1);
 
             broker.ResumeJob(id);
-            WaitUntil(() => Job(broker, id).Status == DownloadJobStateEnum.READY_FOR_READ && missing.IsInError(), "the error");
+            Waiting.Until(() => Job(broker, id).Status == DownloadJobStateEnum.READY_FOR_READ && missing.IsInError(), "the error");
             Assert.Equal(DownloadFileStateEnum.CONTENT_ERROR, missing.State);
             Assert.Equal(unchecked((int)0x80190194), missing.ErrorCodeSpecific);
             Assert.False(job.Files.GetItem(0).IsInError());
@@ -76,7 +76,7 @@ namespace Backend.Tests {
             Assert.Equal(Local("a.bin"), loaded.Files.GetItem(0).LocalName);
 
             second.ResumeJob(id);
-            WaitUntil(() => Job(second, id).Status == DownloadJobStateEnum.READY_FOR_READ, "READY_FOR_READ");
+            Waiting.Until(() => Job(second, id).Status == DownloadJobStateEnum.READY_FOR_READ, "READY_FOR_READ");
             second.FinalizeJob(id);
             Assert.Equal(data, File.ReadAllBytes(Local("a.bin")));
         }
@@ -135,12 +135,5 @@ namespace Backend.Tests {
             return (DownloadJobImpl)broker.GetJobByID(id);
         }
 
-        private static void WaitUntil(Func<bool> done, string what) {
-            DateTime deadline = DateTime.UtcNow.AddSeconds(30);
-            while (!done()) {
-                Assert.True(DateTime.UtcNow < deadline, "Timed out waiting for " + what);
-                Thread.Sleep(20);
-            }
-        }
     }
 }

@@ -35,7 +35,7 @@ namespace Backend.Tests {
             Assert.Equal(DownloadJobStateEnum.SUSPENDED, Job(broker, id).Status);
 
             broker.ResumeJob(id);
-            WaitUntil(() => Job(broker, id).Status == DownloadJobStateEnum.COMPLETED, "COMPLETED");
+            Waiting.Until(() => Job(broker, id).Status == DownloadJobStateEnum.COMPLETED, "COMPLETED");
             broker.FinalizeJob(id);
 
             Assert.Equal(a, File.ReadAllBytes(Local("a.bin")));
@@ -52,13 +52,13 @@ namespace Backend.Tests {
             DownloadFileImpl file = Job(broker, id).Files.GetItem(1);
 
             broker.ResumeJob(id);
-            WaitUntil(() => file.BytesTransferred > 0, "the first bytes");
+            Waiting.Until(() => file.BytesTransferred > 0, "the first bytes");
             broker.SuspendJob(id);
             long partial = WaitUntilStable(() => file.BytesTransferred);
             Assert.InRange(partial, 1, data.Length - 1);
 
             broker.ResumeJob(id);
-            WaitUntil(() => Job(broker, id).Status == DownloadJobStateEnum.COMPLETED, "COMPLETED");
+            Waiting.Until(() => Job(broker, id).Status == DownloadJobStateEnum.COMPLETED, "COMPLETED");
             DownloadFileImpl first = Job(broker, id).Files.GetItem(0);
             Assert.False(first.IsInError(), "the file finished before the suspension: " + first.ErrorDescription);
             broker.FinalizeJob(id);
@@ -75,7 +75,7 @@ namespace Backend.Tests {
             string id = broker.AddJob(NewJob("missing.bin", "good.bin")).ID;
 
             broker.ResumeJob(id);
-            WaitUntil(() => Job(broker, id).Status == DownloadJobStateEnum.COMPLETED, "COMPLETED");
+            Waiting.Until(() => Job(broker, id).Status == DownloadJobStateEnum.COMPLETED, "COMPLETED");
             Assert.True(Job(broker, id).Files.GetItem(0).IsInError());
             Assert.False(Job(broker, id).Files.GetItem(1).IsInError());
             broker.FinalizeJob(id);
@@ -114,7 +114,7 @@ namespace Backend.Tests {
             TransferBrokerImpl broker = NewBroker();
             string id = broker.AddJob(NewJob("a.bin", "b.bin")).ID;
             broker.ResumeJob(id);
-            WaitUntil(() => Job(broker, id).Status == DownloadJobStateEnum.COMPLETED, "COMPLETED");
+            Waiting.Until(() => Job(broker, id).Status == DownloadJobStateEnum.COMPLETED, "COMPLETED");
             string[] temporaries = Job(broker, id).Files.Select(f => f.TemporaryName).ToArray();
             Assert.All(temporaries, t => Assert.True(File.Exists(t)));
 
@@ -146,7 +146,7 @@ namespace Backend.Tests {
             Assert.Equal(1, second.Jobs.Size);
 
             second.ResumeJob(job.ID);
-            WaitUntil(() => loaded.Status == DownloadJobStateEnum.COMPLETED, "COMPLETED");
+            Waiting.Until(() => loaded.Status == DownloadJobStateEnum.COMPLETED, "COMPLETED");
             second.FinalizeJob(job.ID);
             Assert.Equal(data, File.ReadAllBytes(Local("a.bin")));
         }
@@ -179,13 +179,6 @@ namespace Backend.Tests {
             return (DownloadJobImpl)broker.GetJobByID(id);
         }
 
-        private static void WaitUntil(Func<bool> done, string what) {
-            DateTime deadline = DateTime.UtcNow.AddSeconds(30);
-            while (!done()) {
-                Assert.True(DateTime.UtcNow < deadline, "Timed out waiting for " + what);
-                Thread.Sleep(20);
-            }
-        }
 
         /// <summary>Waits until the value has not changed for half a second, and returns it.</summary>
         private static long WaitUntilStable(Func<long> value) {

@@ -154,4 +154,15 @@ namespace Backend.Tests {
             Assert.True(mAllDone.WaitOne(30000), "the job did not finish");
         }
     }
+
+    /// <summary>Polls a condition with a deadline.</summary>
+    public static class Waiting {
+        public static void Until(Func<bool> done, string what) {
+            DateTime deadline = DateTime.UtcNow.AddSeconds(30);
+            while (!done()) {
+                Assert.True(DateTime.UtcNow < deadline, "Timed out waiting for " + what);
+                Thread.Sleep(20);
+            }
+        }
+    }
 }

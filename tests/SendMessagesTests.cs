@@ -71,8 +71,8 @@ namespace Backend.Tests {
 
                 client.StartProcessor();
 
-                Assert.True(Poll(() => client.ServerMessage("r1") != null), "the stored job was not sent");
-                Assert.True(Poll(() => client.PerMan.AllDeliveryJobsForThisBroker.Size == 0), "the sent job stayed in the store");
+                Waiting.Until(() => client.ServerMessage("r1") != null, "the stored job to be sent");
+                Waiting.Until(() => client.PerMan.AllDeliveryJobsForThisBroker.Size == 0, "the sent job to leave the store");
             }
         }
 
@@ -106,14 +106,6 @@ namespace Backend.Tests {
                 Assert.IsType<InvalidParameterException>(listener.Exception);
                 Assert.Equal("original", Encoding.UTF8.GetString(client.ServerMessage("d1").payload.data));
             }
-        }
-
-        internal static bool Poll(Func<bool> condition) {
-            DateTime deadline = DateTime.Now.AddSeconds(30);
-            while (!condition() && DateTime.Now < deadline) {
-                Thread.Sleep(100);
-            }
-            return condition();
         }
     }
 }
