@@ -51,7 +51,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
             DownloadJobImpl currentJob = null;
             try
             {
-                while (!mThreadInterrupted && mActiveJobs.Size > 0 || mSuspendedJobs.Size > 0)
+                while (!mThreadInterrupted && (mActiveJobs.Size > 0 || mSuspendedJobs.Size > 0))
                 {
                     while (!mThreadInterrupted && mActiveJobs.Size > 0)
                     {
