@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using Intuit.Spc.Oip.Messaging.Client.Core;
 using Intuit.Spc.Oip.Messaging.Client.Core.Transfer;
+using Intuit.Spc.Oip.Messaging.Client.Externalapi.Exception;
 using Intuit.Spc.Oip.Messaging.Client.Externalapi.Transfer;
 using Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer;
 using Xunit;
@@ -49,6 +50,7 @@ namespace Backend.Tests {
             DownloadJobImpl job = NewJob(DownloadPriorityEnum.NORMAL, "good.bin", "missing.bin");
             string id = broker.AddJob(job).ID;
             DownloadFileImpl missing = job.Files.GetItem(1);
+            NewBroker(mOwner + "-other"); // another owner's manager leaves this job's notifications alone
 
             broker.ResumeJob(id);
             Waiting.Until(() => Job(broker, id).Status == DownloadJobStateEnum.READY_FOR_READ && missing.IsInError(), "the error");
@@ -79,6 +81,17 @@ namespace Backend.Tests {
             Waiting.Until(() => Job(second, id).Status == DownloadJobStateEnum.READY_FOR_READ, "READY_FOR_READ");
             second.FinalizeJob(id);
             Assert.Equal(data, File.ReadAllBytes(Local("a.bin")));
+        }
+
+        [Fact]
+        public void ATimeoutForAJobMissingFromTheCacheKeepsTheCachedJobs() {
+            HTTPDownloadManagerSpecific manager = new HTTPDownloadManagerSpecific(mDir, mOwner, null);
+            mCleanup.Add(manager.DeInitialize);
+            DownloadJobImpl job = NewJob(DownloadPriorityEnum.NORMAL, "a.bin");
+            manager.AddJob(job);
+
+            Assert.Throws<DownloadException>(() => manager.UpdateJobTimeout("no-such-job", 60));
+            Assert.Same(job, manager.GetJobByID(job.ID));
         }
 
         [Fact]

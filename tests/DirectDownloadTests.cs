@@ -85,6 +85,18 @@ namespace Backend.Tests {
         }
 
         [Fact]
+        public void AFileThatCannotBeWrittenReleasesItsConnection() {
+            mServer.Serve("a.bin", 5000);
+            Directory.Delete(Path.Combine(mDir, "Transfer"));
+            TransferBrokerImpl broker = NewBroker();
+            string id = broker.AddJob(NewJob("a.bin", "a.bin", "a.bin")).ID;
+
+            broker.ResumeJob(id);
+            Waiting.Until(() => Job(broker, id).Status == DownloadJobStateEnum.COMPLETED, "COMPLETED");
+            Assert.All(Job(broker, id).Files, f => Assert.Equal((int)DownloadFileErrorEnum.SYSTEM_ERROR, f.ErrorCode));
+        }
+
+        [Fact]
         public void RefusesWhatTheDirectPathCannotDo() {
             TransferBrokerImpl broker = NewBroker();
             DownloadJobImpl normal = NewJob("a.bin");

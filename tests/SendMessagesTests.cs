@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Text;
 using System.Threading;
 using Intuit.Spc.Foundations.Portability.Util;
@@ -7,6 +8,7 @@ using Intuit.Spc.Oip.Messaging.Client.Core.Job;
 using Intuit.Spc.Oip.Messaging.Client.Externalapi.Exception;
 using Intuit.Spc.Oip.Messaging.Client.Externalapi.Types;
 using Intuit.Spc.Oip.Messaging.Client.Protocol.Job;
+using OipServer;
 using Xunit;
 using Mgr = Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.MessageMgr;
 
@@ -92,6 +94,43 @@ namespace Backend.Tests {
 
                 Assert.Null(listener.Exception);
                 Assert.NotNull(client.ServerMessage("u1"));
+            }
+        }
+
+        [Fact]
+        public void TransientServerFaultReachesTheListenerAndKeepsTheJobStored() {
+            using (MessagingClient client = new MessagingClient())
+            using (HttpListener busy = new HttpListener()) {
+                client.Config.ServiceUrl = "http://127.0.0.1:" + OipServerHost.FindFreePort() + "/";
+                busy.Prefixes.Add(client.Config.ServiceUrl);
+                busy.Start();
+                new Thread(() => AnswerBusy(busy)) { IsBackground = true }.Start();
+                client.StartProcessor();
+
+                RecordingListener listener = client.Send(MessagingClient.NewMessage("t1", "orders", "kept"));
+
+                Assert.IsType<TransientMessagingException>(listener.Exception);
+                Assert.Null(listener.Responses);
+                Assert.Equal(1, client.PerMan.AllDeliveryJobsForThisBroker.Size);
+            }
+        }
+
+        /// <summary>Answers every call with the fault of a server that is busy for now.</summary>
+        private static void AnswerBusy(HttpListener busy) {
+            byte[] fault = Encoding.UTF8.GetBytes("<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\">"
+                + "<soap:Body><soap:Fault><faultcode>soap:Server</faultcode><faultstring>busy</faultstring><detail>"
+                + "<ns1:TransientServerException xmlns:ns1=\"urn:x\">busy</ns1:TransientServerException>"
+                + "</detail></soap:Fault></soap:Body></soap:Envelope>");
+            try {
+                while (true) {
+                    HttpListenerResponse response = busy.GetContext().Response;
+                    response.StatusCode = 500;
+                    response.ContentType = "text/xml; charset=utf-8";
+                    response.OutputStream.Write(fault, 0, fault.Length);
+                    response.Close();
+                }
+            } catch (Exception) {
+                // closed
             }
         }
 

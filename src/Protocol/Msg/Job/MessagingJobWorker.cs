@@ -430,6 +430,10 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Job
             {
                 string sMsg = "DeliveryJob attempt returns transient ex.";
                 logger.Debug(sMsg, te);
+                if (listener.CanContinue())
+                {
+                    throw;
+                }
                 return null;
             }
             catch (OipClientException)

@@ -771,14 +771,14 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
                     jobEnumeration.Next(1, out tmpBitsJob, ref dummy);
                     if (dummy == 1)
                     {
-                        // We register the job to notify us for each of these events
-                        tmpBitsJob.SetNotifyInterface(this);
-                        tmpBitsJob.SetNotifyFlags(BG_NOTIFY_FLAGS);
-
                         // Pull out the description; if it matches the owner pattern then add it to our collection
                         tmpBitsJob.GetDescription(out desc);
                         if (desc.StartsWith(owner + OWNER_DELIMITER))
                         {
+                            // We register the job to notify us for each of these events
+                            tmpBitsJob.SetNotifyInterface(this);
+                            tmpBitsJob.SetNotifyFlags(BG_NOTIFY_FLAGS);
+
                             // Populating the OIP job with BITS job data
                             Impl.DownloadJobImpl oipJob = new Impl.DownloadJobImpl();
                             oipJob.Owner = desc.Substring(0, desc.IndexOf(OWNER_DELIMITER));
@@ -801,9 +801,16 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
                             BackgroundCopyManager.GUID guid;
                             tmpBitsJob.GetId(out guid);
 
-                            this.mIdMap.Add(guid.GetHashCode(), oipJob.ID);
-                            this.mBGJobs.Add(oipJob.ID, tmpBitsJob);
-                            this.mDownloadJobs.Add(oipJob.ID, oipJob);
+                            // A reload keeps the jobs already cached and adds only the missing ones
+                            if (this.mBGJobs.GetItem(oipJob.ID) == null)
+                            {
+                                this.mIdMap.Add(guid.GetHashCode(), oipJob.ID);
+                                this.mBGJobs.Add(oipJob.ID, tmpBitsJob);
+                            }
+                            if (this.mDownloadJobs.GetItem(oipJob.ID) == null)
+                            {
+                                this.mDownloadJobs.Add(oipJob.ID, oipJob);
+                            }
                         }
                     }
                 } while (dummy == 1);

@@ -107,8 +107,6 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
                     }
                     writer = GetWriter(downFile.TemporaryName, downFile.BytesTransferred == 0);
                     ReadFile(reader, writer, currentJob, downFile);
-                    writer.Close();
-                    reader.Close();
                 }
                 catch (FileNotFoundException)
                 {
@@ -128,6 +126,17 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
                 {
                     sLogger.Error("Unable to transfer file " + downFile.RemoteName + ". " + e.Message, e);
                     downFile.SetError(((int)DownloadFileErrorEnum.SYSTEM_ERROR), "An unknown error occurred while attempting to read/write file data.");
+                }
+                finally
+                {
+                    if (writer != null)
+                    {
+                        writer.Close();
+                    }
+                    if (reader != null)
+                    {
+                        reader.Close();
+                    }
                 }
             }
 
