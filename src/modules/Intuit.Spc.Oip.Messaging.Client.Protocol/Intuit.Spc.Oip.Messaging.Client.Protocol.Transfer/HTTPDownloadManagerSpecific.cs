@@ -801,12 +801,9 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
                             BackgroundCopyManager.GUID guid;
                             tmpBitsJob.GetId(out guid);
 
-                            // A reload keeps the jobs already cached and adds only the missing ones
-                            if (this.mBGJobs.GetItem(oipJob.ID) == null)
-                            {
-                                this.mIdMap.Add(guid.GetHashCode(), oipJob.ID);
-                                this.mBGJobs.Add(oipJob.ID, tmpBitsJob);
-                            }
+                            this.mIdMap.Add(guid.GetHashCode(), oipJob.ID);
+                            this.mBGJobs.Add(oipJob.ID, tmpBitsJob);
+                            // A reload keeps the job objects already cached, which callers hold
                             if (this.mDownloadJobs.GetItem(oipJob.ID) == null)
                             {
                                 this.mDownloadJobs.Add(oipJob.ID, oipJob);
