@@ -1,4 +1,25 @@
-using Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Action;using Intuit.Spc.Foundations.Primary.Logging;using Intuit.Spc.Oip.Messaging.Client.Externalapi.Exception;using Intuit.Spc.Oip.Messaging.Client.Core;using Intuit.Spc.Oip.Messaging.Client.Core.Util;using Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.Message;using Intuit.Spc.Foundations.Portability.Collections;using Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen;using Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.MessageMgr;using Intuit.Spc.Oip.Messaging.Client.Protocol.Specific;using System.Net;using System.Collections.Generic;using System;using Intuit.Spc.Foundations.Portability.Util;using System.Runtime.Serialization;using System.Xml.Serialization;using System.IO;using System.Xml;using System.Web.Services.Protocols;using Intuit.Spc.Oip.Messaging.Client.Externalapi.Types; namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Action {
+using Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Action;
+using Intuit.Spc.Foundations.Primary.Logging;
+using Intuit.Spc.Oip.Messaging.Client.Externalapi.Exception;
+using Intuit.Spc.Oip.Messaging.Client.Core;
+using Intuit.Spc.Oip.Messaging.Client.Core.Util;
+using Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.Message;
+using Intuit.Spc.Foundations.Portability.Collections;
+using Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen;
+using Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.MessageMgr;
+using Intuit.Spc.Oip.Messaging.Client.Protocol.Specific;
+using System.Net;
+using System.Collections.Generic;
+using System;
+using Intuit.Spc.Foundations.Portability.Util;
+using System.Runtime.Serialization;
+using System.Xml.Serialization;
+using System.IO;
+using System.Xml;
+using System.Web.Services.Protocols;
+using Intuit.Spc.Oip.Messaging.Client.Externalapi.Types;
+
+namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Action {
 /// <summary>
 /// This is a specific implementation class which contain platform dependent code.
 /// </summary>
