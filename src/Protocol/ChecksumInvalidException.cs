@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 
 namespace Intuit.Spc.Oip.Messaging.Client.Protocol {
 	[System.Serializable]
-	public class ChecksumInvalidException : Intuit.Spc.Oip.Messaging.Client.Externalapi.Exception.OipClientException {
+	public class ChecksumInvalidException : ExtException.OipClientException {
 		internal string mChecksum;
 
 		public ChecksumInvalidException(SerializationInfo info, StreamingContext context) 

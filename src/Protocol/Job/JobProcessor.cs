@@ -8,7 +8,6 @@ using Intuit.Spc.Foundations.Primary.Logging;
 using Intuit.Spc.Oip.Messaging.Client.Core.Job;
 using ExtException = Intuit.Spc.Oip.Messaging.Client.Externalapi.Exception;
 using Intuit.Spc.Oip.Messaging.Client.Externalapi.Listener;
-using CoreException = Intuit.Spc.Oip.Messaging.Client.Core.Persistence;
 using Msg = Intuit.Spc.Oip.Messaging.Client.Protocol.Msg;
 using Intuit.Spc.Oip.Messaging.Client.Core.Persistence;
 using Intuit.Spc.Oip.Messaging.Client.Externalapi.Factory;
@@ -74,7 +73,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Job {
 					RegisterJobAndListener(existDelJob, sendListenerBh);
 				}
 				logger.Debug("Loaded " + allDeliveryJobsForThisBroker.Size + " DeliveryJobs from PersistenceManager.");
-			} catch (CoreException.PersistenceRetrievalException e) {
+			} catch (PersistenceRetrievalException e) {
 				string msg = "Unable to load existing Jobs during JobProcessor creation. ";
 				msg += "Previously queued jobs may take longer to complete, but ";
 				msg += "processing will continue; ";

@@ -3,7 +3,6 @@ using Intuit.Spc.Oip.Messaging.Client.Core;
 using Intuit.Spc.Oip.Messaging.Client.Externalapi.Types;
 
 using Msg = Intuit.Spc.Oip.Messaging.Client.Protocol.Msg;
-using Spc = Intuit.Spc.Oip.Messaging.Client.Externalapi.Types;
 
 using Intuit.Spc.Foundations.Portability.Util;
 

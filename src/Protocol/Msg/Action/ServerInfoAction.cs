@@ -6,8 +6,6 @@ using Intuit.Spc.Oip.Messaging.Client.Core.Util;
 using Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.ServerMgr;
 using Intuit.Spc.Foundations.Portability;
 
-using EX1=Intuit.Spc.Oip.Messaging.Client.Externalapi.Exception;
-
 namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Action
 {
 	/// <summary>

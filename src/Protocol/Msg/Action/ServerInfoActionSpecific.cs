@@ -7,8 +7,6 @@ using Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.ServerMgr;
 using Intuit.Spc.Oip.Messaging.Client.Externalapi.Exception;
 using Intuit.Spc.Oip.Messaging.Client.Core.Util;
 
-using EX1=Intuit.Spc.Oip.Messaging.Client.Externalapi.Exception;
-
 
 namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Action
 {
