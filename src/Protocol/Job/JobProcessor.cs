@@ -58,8 +58,8 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Job {
 		/// Initialize thread, perhaps opening it(for use by Utc)
 		/// </summary>
 		public virtual void Initialize(MessageBrokerImpl backgroundMessageBroker, int startupDelay, bool createThread) {
-			string opBrokerId = backgroundMessageBroker.OipBrokerId;
-			logger.Debug("Initializing JobProcessor for OipBroker " + opBrokerId);
+			string oipBrokerId = backgroundMessageBroker.OipBrokerId;
+			logger.Debug("Initializing JobProcessor for OipBroker " + oipBrokerId);
 			mBackgroundMessageBroker = backgroundMessageBroker;
 
 			LogServerInfoJob job = new LogServerInfoJob();

@@ -735,7 +735,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
         {
             BackgroundCopyManager.IEnumBackgroundCopyJobs jobEnumeration;
             BackgroundCopyManager.IBackgroundCopyJob tmpBitsJob;
-            uint dummy = 0;
+            uint fetched = 0;
             string desc;
             uint tempUint;
             uint JOB_ENUM_ALL_USERS = 1;
@@ -768,8 +768,8 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
                 // Enumerates through the BITS jobs
                 do
                 {
-                    jobEnumeration.Next(1, out tmpBitsJob, ref dummy);
-                    if (dummy == 1)
+                    jobEnumeration.Next(1, out tmpBitsJob, ref fetched);
+                    if (fetched == 1)
                     {
                         // Pull out the description; if it matches the owner pattern then add it to our collection
                         tmpBitsJob.GetDescription(out desc);
@@ -810,7 +810,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
                             }
                         }
                     }
-                } while (dummy == 1);
+                } while (fetched == 1);
                 mBitsFailures = 0;
             }
             // Handle OIP exceptions with a handoff
@@ -888,18 +888,18 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
         {
             try
             {
-                string tempString;
+                string localName;
                 SpcfArrayList<BackgroundCopyManager.IBackgroundCopyFile> bitsFiles = RetrieveBITSFiles(bitsJob);
 
                 for (int i = 0; i < bitsFiles.Size; i++)
                 {
                     BackgroundCopyManager.IBackgroundCopyFile file = bitsFiles.GetItem(i);
-                    file.GetLocalName(out tempString);
+                    file.GetLocalName(out localName);
 
                     for (int j = 0; j < job.Files.Size; j++)
                     {
                         Impl.DownloadFileImpl currentFile = (Impl.DownloadFileImpl)job.Files.GetItem(j);
-                        if (currentFile.LocalName.Equals(tempString))
+                        if (currentFile.LocalName.Equals(localName))
                         {
                             SetFileProgress(currentFile, file);
                             break;
@@ -937,7 +937,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
         {
             BackgroundCopyManager.IEnumBackgroundCopyFiles fileEnumeration;
             BackgroundCopyManager.IBackgroundCopyFile tmpBitsFile;
-            uint dummy = 0;
+            uint fetched = 0;
             SpcfArrayList<BackgroundCopyManager.IBackgroundCopyFile> bitsFiles = SpcfFactory.Instance.CreateArrayList<BackgroundCopyManager.IBackgroundCopyFile>();
 
             try
@@ -946,9 +946,9 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
 
                 do
                 {
-                    fileEnumeration.Next(1, out tmpBitsFile, ref dummy);
-                    if (dummy == 1) bitsFiles.Add(tmpBitsFile);
-                } while (dummy == 1);
+                    fileEnumeration.Next(1, out tmpBitsFile, ref fetched);
+                    if (fetched == 1) bitsFiles.Add(tmpBitsFile);
+                } while (fetched == 1);
 
                 mBitsFailures = 0;
             }
@@ -1083,12 +1083,12 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
         {
             try
             {
-                BG_JOB_PROXY_USAGE bitsState;
+                BG_JOB_PROXY_USAGE bitsProxyUsage;
                 string proxyUrlList;
                 string bypassList;
 
-                retrievedJob.GetProxySettings(out bitsState, out proxyUrlList, out bypassList);
-                switch (bitsState)
+                retrievedJob.GetProxySettings(out bitsProxyUsage, out proxyUrlList, out bypassList);
+                switch (bitsProxyUsage)
                 {
                     case BG_JOB_PROXY_USAGE.BG_JOB_PROXY_USAGE_NO_PROXY:
                         currentJob.Proxy = new Int.Transfer.DownloadProxy("NO_PROXY", proxyUrlList, bypassList);

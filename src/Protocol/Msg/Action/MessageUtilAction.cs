@@ -33,8 +33,8 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Action
 
         public virtual int HistorySizeThreshold
         {
-            set { mMessageHistorythresholdSize = value; }
-            get { return mMessageHistorythresholdSize; }
+            set { mMessageHistoryThresholdSize = value; }
+            get { return mMessageHistoryThresholdSize; }
         }
 
         public virtual bool RequireAuthServer
@@ -121,7 +121,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Action
         /// <summary>
         /// Sets the message-list threashold for prune as local parameter.
         /// </summary>
-        protected int mMessageHistorythresholdSize;
+        protected int mMessageHistoryThresholdSize;
 
         /// <summary>
         /// Variable represents the response that should be returned given the nature of the

@@ -284,14 +284,14 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Job
                     }
                     else if (job is LogServerInfoJob)
                     {
-                        LogServerInfoJob gj = (LogServerInfoJob)job;
-                        ProcessLogServerInfoJob(gj);
+                        LogServerInfoJob lj = (LogServerInfoJob)job;
+                        ProcessLogServerInfoJob(lj);
                         smListener.NotifyPercentComplete(100);
                     }
                     else if (job is PruneMessageHistoryJob)
                     {
-                        PruneMessageHistoryJob gj = (PruneMessageHistoryJob)job;
-                        ProcessPruneMessageHistory(gj);
+                        PruneMessageHistoryJob pj = (PruneMessageHistoryJob)job;
+                        ProcessPruneMessageHistory(pj);
                         smListener.NotifyPercentComplete(100);
                     }
                     else
