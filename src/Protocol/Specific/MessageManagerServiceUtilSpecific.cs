@@ -37,7 +37,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Specific {
 			DeliveryDirectivesImpl directives = new DeliveryDirectivesImpl();
 			directives.Channel = wire.channelName;
 			directives.ExpireDate = TranslationUtilSpecific.TranslateDateTimeToSpcfCalendar(wire.expireDate);
-			directives.MessageStage = (int)wire.messageStage.Value;
+			directives.MessageStage = wire.messageStage.Value;
 			directives.Priority = EnumHelper.ValueOfPriority(wire.priority);
 			directives.StartDate = TranslationUtilSpecific.TranslateDateTimeToSpcfCalendar(wire.startDate);
 

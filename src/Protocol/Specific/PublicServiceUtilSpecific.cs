@@ -12,7 +12,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Specific {
         public static ReceivedMessageImpl GenerateReceivedMessageFromWire(Message wireMessage) {
             ReceivedMessageImpl result = new ReceivedMessageImpl(wireMessage.messageId);
             result.Payload = GeneratePayloadFromWire(wireMessage.payload);
-            result.DeliveryDescription = (IDeliveryDescription)GenerateDeliveryDescriptionFromWire(wireMessage.deliveryDirectives);
+            result.DeliveryDescription = GenerateDeliveryDescriptionFromWire(wireMessage.deliveryDirectives);
             return result;
         }
 

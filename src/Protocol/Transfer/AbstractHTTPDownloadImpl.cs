@@ -33,7 +33,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer {
 		//
 		public virtual void AddJob(DownloadJobImpl job) {
 			for (int i = 0; i < job.Files.Size; i++) {
-				DownloadFileImpl jobFile = (DownloadFileImpl) job.Files.GetItem(i);
+				DownloadFileImpl jobFile = job.Files.GetItem(i);
 				try {
 					string parentPathStr = SpcfFile.CreateInstance(jobFile.LocalName).ParentPath;
 					if (!SpcfDirectory.Exists(parentPathStr)) {
@@ -65,14 +65,14 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer {
 		public virtual DownloadJobImpl GetJobByID(String jobID) {
 			DownloadJobImpl currentJob = null;
 			for (int i = 0; i < mActiveJobs.Size; i++) {
-				currentJob = (DownloadJobImpl) mActiveJobs.GetItem(i);
+				currentJob = mActiveJobs.GetItem(i);
 				if (currentJob.ID.Equals(jobID)) {
 					return currentJob;
 				}
 			}
 
 			for (int i = 0; i < mSuspendedJobs.Size; i++) {
-				currentJob = (DownloadJobImpl) mSuspendedJobs.GetItem(i);
+				currentJob = mSuspendedJobs.GetItem(i);
 				if (currentJob.ID.Equals(jobID)) {
 					return currentJob;
 				}
@@ -83,7 +83,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer {
 
 		public virtual void SuspendJob(String jobID) {
 			for (int i = 0; i < mActiveJobs.Size; i++) {
-				if (((DownloadJobImpl) (mActiveJobs.GetItem(i))).ID.Equals(jobID)) {
+				if (mActiveJobs.GetItem(i).ID.Equals(jobID)) {
 					mSuspendedJobs.Add(mActiveJobs.GetItem(i));
 					mActiveJobs.RemoveAt(i);
 					break;
@@ -94,7 +94,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer {
 		public virtual void CancelJob(String jobID) {
 			bool bFoundWhichQueue = false;
 			for (int i = 0; i < mActiveJobs.Size; i++) {
-				if (((DownloadJobImpl) (mActiveJobs.GetItem(i))).ID.Equals(jobID)) {
+				if (mActiveJobs.GetItem(i).ID.Equals(jobID)) {
 					mActiveJobs.RemoveAt(i);
 					bFoundWhichQueue = true;
 					break;
@@ -102,7 +102,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer {
 			}
 
 			for (int i = 0; i < mSuspendedJobs.Size; i++) {
-				if (((DownloadJobImpl) (mSuspendedJobs.GetItem(i))).ID.Equals(jobID)) {
+				if (mSuspendedJobs.GetItem(i).ID.Equals(jobID)) {
 					mSuspendedJobs.RemoveAt(i);
 					bFoundWhichQueue = true;
 					break;
@@ -119,7 +119,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer {
 
 		public virtual void ResumeJob(String jobID) {
 			for (int i = 0; i < mSuspendedJobs.Size; i++) {
-				DownloadJobImpl job = (DownloadJobImpl) (mSuspendedJobs.GetItem(i));
+				DownloadJobImpl job = mSuspendedJobs.GetItem(i);
 				if (job.ID.Equals(jobID)) {
 					if (job.Status != DownloadJobStateEnum.COMPLETED && job.Status != DownloadJobStateEnum.INPROGRESS) {
 						mActiveJobs.Add(job);

@@ -72,7 +72,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
                 {
                     String filename = "";
                     filename = mDownloadDirectory + SpcfSystem.FileSeparator + DOWNLOAD_LOCATION + SpcfSystem.FileSeparator + StringUtil.GenerateInternalId();
-                    ((DownloadFileImpl)job.Files.GetItem(fileIndex)).TemporaryName = filename;
+                    job.Files.GetItem(fileIndex).TemporaryName = filename;
                 }
 
                 mDirectDownloadImpl.AddJob(job);
@@ -83,7 +83,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
 
         public virtual void UpdateJobTimeout(String jobID, int newTimeout)
         {
-            DownloadJobImpl job = (DownloadJobImpl)mDownloadJobs.GetItem(jobID);
+            DownloadJobImpl job = mDownloadJobs.GetItem(jobID);
 
             if (mIsServiceActive)
             {
@@ -102,7 +102,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
 
         public virtual void UpdatePriority(String jobID, DownloadPriorityEnum priority)
         {
-            DownloadJobImpl job = (DownloadJobImpl)mDownloadJobs.GetItem(jobID);
+            DownloadJobImpl job = mDownloadJobs.GetItem(jobID);
             if (job != null)
             {
                 if (mIsServiceActive)
@@ -124,7 +124,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
 
         public virtual DownloadJobImpl GetJobByID(String jobID)
         {
-            DownloadJobImpl job = (DownloadJobImpl)mDownloadJobs.GetItem(jobID);
+            DownloadJobImpl job = mDownloadJobs.GetItem(jobID);
 
             if (mIsServiceActive && job != null)
             {
@@ -137,7 +137,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
 
         public virtual void SuspendJob(String jobID)
         {
-            DownloadJobImpl job = (DownloadJobImpl)mDownloadJobs.GetItem(jobID);
+            DownloadJobImpl job = mDownloadJobs.GetItem(jobID);
             if (job != null)
             {
                 if (mIsServiceActive)
@@ -154,7 +154,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
 
         public virtual void CancelJob(String jobID)
         {
-            DownloadJobImpl job = (DownloadJobImpl)mDownloadJobs.GetItem(jobID);
+            DownloadJobImpl job = mDownloadJobs.GetItem(jobID);
             if (job != null)
             {
                 if (mIsServiceActive)
@@ -181,7 +181,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
 
         public virtual void ResumeJob(String jobID)
         {
-            DownloadJobImpl job = (DownloadJobImpl)mDownloadJobs.GetItem(jobID);
+            DownloadJobImpl job = mDownloadJobs.GetItem(jobID);
             if (job != null)
             {
                 if (mIsServiceActive)
@@ -198,7 +198,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
 
         public virtual void FinalizeJob(String jobID)
         {
-            DownloadJobImpl job = (DownloadJobImpl)mDownloadJobs.GetItem(jobID);
+            DownloadJobImpl job = mDownloadJobs.GetItem(jobID);
             if (job != null)
             {
                 if (job.IsCompleted())

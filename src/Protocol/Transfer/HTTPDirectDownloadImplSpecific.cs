@@ -55,7 +55,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
                 {
                     while (!mThreadInterrupted && mActiveJobs.Size > 0)
                     {
-                        currentJob = (DownloadJobImpl)mActiveJobs.GetItem(0);
+                        currentJob = mActiveJobs.GetItem(0);
                         ProcessDownloadJob(currentJob);
                     }
                     Thread.Sleep(THREAD_SLEEP_IN_MILLIS);
@@ -84,7 +84,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
                     break;
                 }
 
-                DownloadFileImpl downFile = (DownloadFileImpl)currentJob.Files.GetItem(i);
+                DownloadFileImpl downFile = currentJob.Files.GetItem(i);
                 if (downFile.BytesTransferred == downFile.BytesTotal)
                 {
                     continue; // already transferred before a suspend

@@ -483,7 +483,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
                 // Adding the BITS job files
                 for (int i = 0; i < job.Files.Size; i++)
                 {
-                    Impl.DownloadFileImpl file = (Impl.DownloadFileImpl)job.Files.GetItem(i);
+                    Impl.DownloadFileImpl file = job.Files.GetItem(i);
                     try
                     {
                         String parent = SpcfFile.CreateInstance(file.LocalName).ParentPath;
@@ -669,10 +669,10 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
 
                     for (i = 0; i < oipJob.Files.Size; i++)
                     {
-                        if (localName.Equals(((Impl.DownloadFileImpl)oipJob.Files.GetItem(i)).LocalName))
+                        if (localName.Equals(oipJob.Files.GetItem(i).LocalName))
                         {
 
-                            oipFile = (Impl.DownloadFileImpl)oipJob.Files.GetItem(i);
+                            oipFile = oipJob.Files.GetItem(i);
                             break;
                         }
                     }
@@ -685,7 +685,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
                         error.GetError(out context, out errorCode);
                         oipFile.ErrorCodeSpecific = errorCode;
                         string errorDesc;
-                        error.GetErrorDescription((uint)System.Convert.ToUInt32(System.Threading.Thread.CurrentThread.CurrentUICulture.LCID), out errorDesc);
+                        error.GetErrorDescription(System.Convert.ToUInt32(System.Threading.Thread.CurrentThread.CurrentUICulture.LCID), out errorDesc);
          
                         switch (context)
                         {
@@ -898,7 +898,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
 
                     for (int j = 0; j < job.Files.Size; j++)
                     {
-                        Impl.DownloadFileImpl currentFile = (Impl.DownloadFileImpl)job.Files.GetItem(j);
+                        Impl.DownloadFileImpl currentFile = job.Files.GetItem(j);
                         if (currentFile.LocalName.Equals(localName))
                         {
                             SetFileProgress(currentFile, file);

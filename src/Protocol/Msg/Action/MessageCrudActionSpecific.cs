@@ -194,8 +194,7 @@ internal class MessageCrudActionSpecific : MessageCrudAction {
 
 	protected global::Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.Message.Message GenerateMsgObjsWireMessageFromLocal(SendableMessageImpl local) {
 
-		// Need to use the cast because we need to go to the location level SendableMessageImpl
-		DeliveryDirectivesImpl dd = (DeliveryDirectivesImpl) local.DeliveryDirectives;
+		DeliveryDirectivesImpl dd = local.DeliveryDirectives;
 
 		global::Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.Message.DeliveryDirectives remoteDeliveryDirectives = new global::Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.Message.DeliveryDirectives();
 
@@ -255,7 +254,7 @@ internal class MessageCrudActionSpecific : MessageCrudAction {
 
 		remotePayload.properties = wireProperties.ToArray();
 
-		PayloadImpl payloadImpl = (PayloadImpl)local.Payload;
+		PayloadImpl payloadImpl = local.Payload;
 		string checksum = TranslationUtilSpecific.CalculateChecksumForPayloadImpl(payloadImpl);
 		remotePayload.checksum = checksum;
 
@@ -268,8 +267,7 @@ internal class MessageCrudActionSpecific : MessageCrudAction {
 
 	protected global::Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.MessageMgr.Message GenerateMsgMgrObjsWireMessageFromLocal(SendableMessageImpl local) {
 
-		// Need to use the cast because we need to go to the location level SendableMessageImpl
-		DeliveryDirectivesImpl dd = (DeliveryDirectivesImpl) local.DeliveryDirectives;
+		DeliveryDirectivesImpl dd = local.DeliveryDirectives;
 
 		global::Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.MessageMgr.DeliveryDirectives remoteDeliveryDirectives = new global::Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.MessageMgr.DeliveryDirectives();
 
@@ -329,7 +327,7 @@ internal class MessageCrudActionSpecific : MessageCrudAction {
 
 		remotePayload.properties = wireProperties.ToArray();
 
-		PayloadImpl payloadImpl = (PayloadImpl)local.Payload;
+		PayloadImpl payloadImpl = local.Payload;
 		string checksum = TranslationUtilSpecific.CalculateChecksumForPayloadImpl(payloadImpl);
 		remotePayload.checksum = checksum;
 
