@@ -148,9 +148,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Job {
 			logger.Debug("findListener looking for listener for Job " + job.JobId);
 			if (mListenerMap.GetItem(job) == null) {
 				logger.Debug("no listener found - returning the Job's default.");
-
-				IApiCallListener defaultListener = job.DefaultListener;
-				return defaultListener;
+				return job.DefaultListener;
 			} else {
 				logger.Debug("found listener; returning " + mListenerMap.GetItem(job).ToString());
 				return (IApiCallListener)mListenerMap.GetItem(job);

@@ -54,18 +54,12 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Specific {
 		        return null;
 			}
 			
-			byte[] mssgBytes = payload.BytesForChecksumCalc;
-			string hashString = GenerateMD5(mssgBytes);
-
-			return hashString;
+			return GenerateMD5(payload.BytesForChecksumCalc);
 		}
 
     public static string GenerateMD5(byte[] ba) {
-      byte[] temp = ba;
-      byte[] hash;
-
       System.Security.Cryptography.MD5 md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
-      hash = md5.ComputeHash(temp);
+      byte[] hash = md5.ComputeHash(ba);
       string hashstring = BitConverter.ToString(hash);
       hashstring = hashstring.Replace("-", "");
 

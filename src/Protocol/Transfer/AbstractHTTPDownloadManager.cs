@@ -70,8 +70,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
 
                 for (int fileIndex = 0; fileIndex < job.Files.Size; fileIndex++)
                 {
-                    String filename = "";
-                    filename = mDownloadDirectory + SpcfSystem.FileSeparator + DOWNLOAD_LOCATION + SpcfSystem.FileSeparator + StringUtil.GenerateInternalId();
+                    String filename = mDownloadDirectory + SpcfSystem.FileSeparator + DOWNLOAD_LOCATION + SpcfSystem.FileSeparator + StringUtil.GenerateInternalId();
                     job.Files.GetItem(fileIndex).TemporaryName = filename;
                 }
 

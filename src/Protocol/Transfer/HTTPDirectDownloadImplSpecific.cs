@@ -207,8 +207,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
             }
             fileRequest.AddRange(int.Parse("" + startAtByteIndex));
 
-            HttpWebResponse response = null;
-            response = (HttpWebResponse)fileRequest.GetResponse();
+            HttpWebResponse response = (HttpWebResponse)fileRequest.GetResponse();
             string contentRangeHdr = response.Headers.Get("Content-Range");
             if (contentRangeHdr != null)
             {

@@ -212,13 +212,8 @@ internal class MessageCrudActionSpecific : MessageCrudAction {
 			remoteDeliveryDirectives.priority = dd.Priority.ToString();
 		}
 
-		SpcfCalendar sc = dd.StartDate;
-		Nullable<DateTime> stupidDateTime = TranslationUtilSpecific.TranslateSpcfCalendarToDateTime(sc);
-		remoteDeliveryDirectives.startDate = stupidDateTime;
-
-		sc = dd.ExpireDate;
-		stupidDateTime = TranslationUtilSpecific.TranslateSpcfCalendarToDateTime(sc);
-		remoteDeliveryDirectives.expireDate = stupidDateTime;
+		remoteDeliveryDirectives.startDate = TranslationUtilSpecific.TranslateSpcfCalendarToDateTime(dd.StartDate);
+		remoteDeliveryDirectives.expireDate = TranslationUtilSpecific.TranslateSpcfCalendarToDateTime(dd.ExpireDate);
 
 		global::Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.Message.Message remoteMessage = new global::Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.Message.Message();
 
@@ -237,8 +232,7 @@ internal class MessageCrudActionSpecific : MessageCrudAction {
 		// Payload
 		global::Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.Message.Payload remotePayload = new global::Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.Message.Payload();
 
-		byte [] payloadContent = local.Payload.PayloadContent;
-		remotePayload.data = payloadContent;
+		remotePayload.data = local.Payload.PayloadContent;
 
 		// Properties
 		List<global::Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.Message.PayloadProperty> wireProperties = new List<global::Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.Message.PayloadProperty>();
@@ -254,9 +248,7 @@ internal class MessageCrudActionSpecific : MessageCrudAction {
 
 		remotePayload.properties = wireProperties.ToArray();
 
-		PayloadImpl payloadImpl = local.Payload;
-		string checksum = TranslationUtilSpecific.CalculateChecksumForPayloadImpl(payloadImpl);
-		remotePayload.checksum = checksum;
+		remotePayload.checksum = TranslationUtilSpecific.CalculateChecksumForPayloadImpl(local.Payload);
 
 		remotePayload.encoding = "UTF8Encoded";
 
@@ -285,13 +277,8 @@ internal class MessageCrudActionSpecific : MessageCrudAction {
 			remoteDeliveryDirectives.priority = dd.Priority.ToString();
 		}
 
-		SpcfCalendar sc = dd.StartDate;
-		Nullable<DateTime> stupidDateTime = TranslationUtilSpecific.TranslateSpcfCalendarToDateTime(sc);
-		remoteDeliveryDirectives.startDate = stupidDateTime;
-
-		sc = dd.ExpireDate;
-		stupidDateTime = TranslationUtilSpecific.TranslateSpcfCalendarToDateTime(sc);
-		remoteDeliveryDirectives.expireDate = stupidDateTime;
+		remoteDeliveryDirectives.startDate = TranslationUtilSpecific.TranslateSpcfCalendarToDateTime(dd.StartDate);
+		remoteDeliveryDirectives.expireDate = TranslationUtilSpecific.TranslateSpcfCalendarToDateTime(dd.ExpireDate);
 
 		global::Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.MessageMgr.Message remoteMessage = new global::Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.MessageMgr.Message();
 
@@ -310,8 +297,7 @@ internal class MessageCrudActionSpecific : MessageCrudAction {
 		// Payload
 		global::Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.MessageMgr.Payload remotePayload = new global::Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.MessageMgr.Payload();
 
-		byte [] payloadContent = local.Payload.PayloadContent;
-		remotePayload.data = payloadContent;
+		remotePayload.data = local.Payload.PayloadContent;
 
 		// Properties
 		List<global::Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.MessageMgr.PayloadProperty> wireProperties = new List<global::Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.MessageMgr.PayloadProperty>();
@@ -327,9 +313,7 @@ internal class MessageCrudActionSpecific : MessageCrudAction {
 
 		remotePayload.properties = wireProperties.ToArray();
 
-		PayloadImpl payloadImpl = local.Payload;
-		string checksum = TranslationUtilSpecific.CalculateChecksumForPayloadImpl(payloadImpl);
-		remotePayload.checksum = checksum;
+		remotePayload.checksum = TranslationUtilSpecific.CalculateChecksumForPayloadImpl(local.Payload);
 
 		remotePayload.encoding = "UTF8Encoded";
 

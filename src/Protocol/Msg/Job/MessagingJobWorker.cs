@@ -259,12 +259,10 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Job
 
                 mNetworkAvailable = true;
 
-                AbstractJob job;
-                job = mJobProcessor.JobQueue.Pop();
+                AbstractJob job = mJobProcessor.JobQueue.Pop();
                 logger.Debug("Picked up job " + job.JobId + " ("
                     + job.ToString() + ") for processing.");
-                IApiCallListener smListener;
-                smListener = mJobProcessor.FindListener(job);
+                IApiCallListener smListener = mJobProcessor.FindListener(job);
                 try
                 {
                     if (job is DeliveryJob)
@@ -367,8 +365,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Job
                 JobProcessorObject.RemoveListenerForJob(deliveryJob);
                 return;
             }
-            SpcfList<IMessageResponse> mgr = null;
-            mgr = DoWorkDeliveryJob(deliveryJob, smListener);
+            SpcfList<IMessageResponse> mgr = DoWorkDeliveryJob(deliveryJob, smListener);
             if (smListener.CanContinue())
             {
                 logger.Trace("doWakeWork; messages sent, notifying listener complete");
@@ -446,8 +443,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Job
                 {
                     throw new OipClientException("NullPointerException", ex);
                 }
-                OipClientException ocEx = new OipClientException(ex.Message, ex);
-                throw ocEx;
+                throw new OipClientException(ex.Message, ex);
             }
             return mgr;
         }
@@ -455,30 +451,28 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Job
         internal virtual void ProcessGetMessagesJob(GetMessagesJob getMsgJob,
             IGetMessagesListener listener)
         {
-            IGetMessagesListener gmListener = listener;
-            if (!gmListener.CanContinue())
+            if (!listener.CanContinue())
             {
                 logger.Trace("doWakeWork; GetMessagesJob cancelled while on queue, acknowledging cancel");
                 getMsgJob.JobStatus = "cancelled";
-                gmListener.NotifyCancelAcknowledged();
+                listener.NotifyCancelAcknowledged();
                 JobProcessorObject.RemoveListenerForJob(getMsgJob);
                 return;
             }
-            IGetMessagesResponse getMgr = null;
-            getMgr = DoWorkGetMessagesJob(getMsgJob, gmListener);
+            IGetMessagesResponse getMgr = DoWorkGetMessagesJob(getMsgJob, listener);
             logger.Debug("doWakeWork; " + getMgr.MessageCount + " messages received");
-            if (gmListener.CanContinue())
+            if (listener.CanContinue())
             {
                 logger.Trace("doWakeWork; notifying listener job is complete");
                 getMsgJob.JobStatus = "complete";
-                gmListener.NotifyComplete(getMgr);
+                listener.NotifyComplete(getMgr);
             }
             else
             {
                 logger.Debug("doWakeWork; GetMessagesJob canceled, rolling back MHL");
                 DoRollbackGetMessages(mMessageBroker, getMgr);
                 getMsgJob.JobStatus = "cancelled";
-                gmListener.NotifyCancelAcknowledged();
+                listener.NotifyCancelAcknowledged();
             }
         }
 
@@ -532,8 +526,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Job
                 {
                     throw new OipClientException("NullPointerException", ex);
                 }
-                OipClientException ocEx = new OipClientException(ex.Message, ex);
-                throw ocEx;
+                throw new OipClientException(ex.Message, ex);
             }
             return output;
         }
