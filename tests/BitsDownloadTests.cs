@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Backend.Tests {
     /// <summary>
-    /// Issue 10: downloads through the download service (the BITS stand-in). Its job list is process-wide, so each
+    /// Downloads through the download service (the BITS stand-in). Its job list is process-wide, so each
     /// test has its own owner and cancels what it leaves.
     /// </summary>
     public class BitsDownloadTests : IDisposable {

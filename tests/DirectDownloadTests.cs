@@ -11,7 +11,7 @@ using Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer;
 using Xunit;
 
 namespace Backend.Tests {
-    /// <summary>Issue 9: downloads without the download service, straight over HTTP into Transfer/.</summary>
+    /// <summary>Downloads without the download service, straight over HTTP into Transfer/.</summary>
     public class DirectDownloadTests : IDisposable {
         private readonly string mDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         private readonly HttpFileServer mServer = new HttpFileServer();

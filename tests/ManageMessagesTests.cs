@@ -11,7 +11,7 @@ using Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Action;
 using Xunit;
 
 namespace Backend.Tests {
-    /// <summary>Issue 7: update, delete, suspend, transition and status through the action factory.</summary>
+    /// <summary>Update, delete, suspend, transition and status through the action factory.</summary>
     public class ManageMessagesTests {
         [Fact]
         public void UpdateReplacesTheMessage() {

@@ -4,7 +4,7 @@ using Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Action;
 using Xunit;
 
 namespace Backend.Tests {
-    /// <summary>Issue 6: PruneMessageHistoryJob and MessageUtilAction UTIL_PRUNE_MESSAGE_LIST.</summary>
+    /// <summary>PruneMessageHistoryJob and MessageUtilAction UTIL_PRUNE_MESSAGE_LIST.</summary>
     public class PruneMessageHistoryTests {
         [Fact]
         public void PruneDropsTheIdsTheServerNoLongerHolds() {

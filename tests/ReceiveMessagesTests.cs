@@ -6,7 +6,7 @@ using Xunit;
 using Gen = Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen;
 
 namespace Backend.Tests {
-    /// <summary>Issue 4: GetMessagesJob, MessageHistory and rollback.</summary>
+    /// <summary>GetMessagesJob, MessageHistory and rollback.</summary>
     public class ReceiveMessagesTests {
         [Fact]
         public void ReceivesTheMessagesSent() {

@@ -8,7 +8,7 @@ using Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Criteria;
 using Xunit;
 
 namespace Backend.Tests {
-    /// <summary>Issue 8: SearchMessagesActionSpecific with FindByIdCriteria.</summary>
+    /// <summary>SearchMessagesActionSpecific with FindByIdCriteria.</summary>
     public class SearchMessagesTests {
         [Fact]
         public void FindsAMessageByIdWithItsStageAndSuspendedFlag() {

@@ -13,7 +13,7 @@ using Xunit;
 using Mgr = Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.MessageMgr;
 
 namespace Backend.Tests {
-    /// <summary>Issue 3: DeliveryJob through JobProcessor, MessagingJobWorker and MessageBrokerImpl.</summary>
+    /// <summary>DeliveryJob through JobProcessor, MessagingJobWorker and MessageBrokerImpl.</summary>
     public class SendMessagesTests {
         [Fact]
         public void SendsMessagesToTheServer() {

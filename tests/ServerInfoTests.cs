@@ -3,7 +3,7 @@ using Intuit.Spc.Oip.Messaging.Client.Externalapi.Exception;
 using Xunit;
 
 namespace Backend.Tests {
-    /// <summary>Issue 5: MessageBrokerImpl.LoadServerInfo through the ServerInfoAction.</summary>
+    /// <summary>MessageBrokerImpl.LoadServerInfo through the ServerInfoAction.</summary>
     public class ServerInfoTests {
         [Fact]
         public void LoadsTheServersInfo() {
