@@ -8,6 +8,7 @@ using Intuit.Spc.Oip.Messaging.Client.Externalapi.Exception;
 using Intuit.Spc.Oip.Messaging.Client.Externalapi.Types;
 using Intuit.Spc.Oip.Messaging.Client.Protocol;
 using Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Action;
+using Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Criteria;
 using Xunit;
 
 namespace Backend.Tests {
@@ -95,6 +96,33 @@ namespace Backend.Tests {
             SoapExceptionTranslator noXml = new SoapExceptionTranslator(new InvalidOperationException("no detail"));
             Assert.IsType<GeneralOipException>(noXml.TranslatedException);
             Assert.Equal("InvalidOperationException", noXml.ClassName);
+
+            SoapExceptionTranslator group = new SoapExceptionTranslator(new InvalidOperationException("no group"));
+            group.XMLString = "<ns1:AssociatedGroupDoesNotExistException xmlns:ns1=\"urn:x\">g</ns1:AssociatedGroupDoesNotExistException>";
+            Assert.StartsWith("Specified product is unknown", group.TranslatedException.Message);
+        }
+
+        [Fact]
+        public void FaultsWithoutDetailAreTranslatedOnEveryCall() {
+            using (MessagingClient client = Started("m1"))
+            using (FaultServer faults = new FaultServer("")) {
+                client.Config.ServiceUrl = faults.Url;
+                Assert.IsType<GeneralOipException>(client.Send(MessagingClient.NewMessage("m2", "news", "x")).Exception);
+                OipClientException received = client.Receive("news", 0, false).Exception;
+                Assert.IsType<GeneralOipException>(received);
+                Assert.Contains("channel news", received.Message);
+
+                MessageCrudAction delete = Crud(client, MessageCrudAction.CRUD_DELETE);
+                delete.MessageId = "m1";
+                SearchMessagesAction search = MessagingActionFactory.CreateSearchMessagesAction();
+                search.Criteria = new FindByIdCriteria("m1");
+                foreach (AbstractMessagingAction action in new AbstractMessagingAction[] {
+                    Crud(client, MessageCrudAction.CRUD_UPDATE, MessagingClient.NewMessage("m1", "news", "y")), delete,
+                    Util(client, MessageUtilAction.UTIL_GET_STATUS, "m1"), search }) {
+                    action.ServiceUrl = faults.Url;
+                    Assert.IsType<GeneralOipException>(Record.Exception(() => action.Perform()));
+                }
+            }
         }
 
         private static OipClientException Translate(string detailXml) {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Text;
 using System.Threading;
 using Intuit.Spc.Foundations.Portability.Collections;
@@ -163,6 +164,39 @@ namespace Backend.Tests {
                 Assert.True(DateTime.UtcNow < deadline, "Timed out waiting for " + what);
                 Thread.Sleep(20);
             }
+        }
+    }
+    /// <summary>Answers every call on a free loopback port with a SOAP server fault that carries the given
+    /// detail element, or none.</summary>
+    public sealed class FaultServer : IDisposable {
+        public readonly string Url = "http://127.0.0.1:" + OipServerHost.FindFreePort() + "/";
+        private readonly HttpListener mListener = new HttpListener();
+
+        public FaultServer(string detail) {
+            byte[] fault = Encoding.UTF8.GetBytes("<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\">"
+                + "<soap:Body><soap:Fault><faultcode>soap:Server</faultcode><faultstring>busy</faultstring>" + detail
+                + "</soap:Fault></soap:Body></soap:Envelope>");
+            mListener.Prefixes.Add(Url);
+            mListener.Start();
+            new Thread(() => Answer(fault)) { IsBackground = true }.Start();
+        }
+
+        private void Answer(byte[] fault) {
+            try {
+                while (true) {
+                    HttpListenerResponse response = mListener.GetContext().Response;
+                    response.StatusCode = 500;
+                    response.ContentType = "text/xml; charset=utf-8";
+                    response.OutputStream.Write(fault, 0, fault.Length);
+                    response.Close();
+                }
+            } catch (Exception) {
+                // closed
+            }
+        }
+
+        public void Dispose() {
+            mListener.Close();
         }
     }
 }

@@ -89,7 +89,8 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol {
                     ExceptionTranslatorSpecific.TranslateWebException(we);
                 } catch (SoapException sex) {
                     SoapExceptionTranslator sext = new SoapExceptionTranslator(sex);
-                    sext.XMLString = sex.Detail.InnerXml;
+                    if (sex.Detail != null)
+                        sext.XMLString = sex.Detail.InnerXml;
                     sext.PrependMessage("Unable to get messages of channel " + channel + " from server.");
                     sext.ThrowTranslatedException();
                 }

@@ -109,6 +109,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol {
 				}
 
 				if (mObservedClassName.Equals("AssociatedGroupDoesNotExistException")) {
+					errMsg = "";
 					if (mPreMessage != null) {
 						errMsg = mPreMessage + " ";
 					}

@@ -62,7 +62,8 @@ internal class MessageCrudActionSpecific : MessageCrudAction {
 
 			SoapExceptionTranslator soapTranslated = new SoapExceptionTranslator(soapException);
 
-			soapTranslated.XMLString = soapException.Detail.InnerXml;
+			if(soapException.Detail != null)
+				soapTranslated.XMLString = soapException.Detail.InnerXml;
 
 
 
@@ -124,7 +125,8 @@ internal class MessageCrudActionSpecific : MessageCrudAction {
 
 			SoapExceptionTranslator soapTranslated = new SoapExceptionTranslator(soapException);
 
-			soapTranslated.XMLString = soapException.Detail.InnerXml;
+			if(soapException.Detail != null)
+				soapTranslated.XMLString = soapException.Detail.InnerXml;
 
 
 			// It is a transient exception caused by cluster-awareness.
@@ -173,7 +175,8 @@ internal class MessageCrudActionSpecific : MessageCrudAction {
 
 			SoapExceptionTranslator soapTranslated = new SoapExceptionTranslator(soapException);
 
-			soapTranslated.XMLString = soapException.Detail.InnerXml;
+			if(soapException.Detail != null)
+				soapTranslated.XMLString = soapException.Detail.InnerXml;
 
 
 

@@ -54,7 +54,8 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Action
             catch (SoapException sex)
             {
                 SoapExceptionTranslator sext = new SoapExceptionTranslator(sex);
-                sext.XMLString = sex.Detail.InnerXml;
+                if (sex.Detail != null)
+                    sext.XMLString = sex.Detail.InnerXml;
                 // This doesn't seem to be used...
                 Exception genericException = sext.TranslatedException;
 
@@ -99,7 +100,8 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Action
             catch (SoapException sex)
             {
                 SoapExceptionTranslator sext = new SoapExceptionTranslator(sex);
-                sext.XMLString = sex.Detail.InnerXml;
+                if (sex.Detail != null)
+                    sext.XMLString = sex.Detail.InnerXml;
                 // This doesn't seem to be used...
                 Exception genericException = sext.TranslatedException;
 
@@ -139,7 +141,8 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Action
             catch (SoapException sex)
             {
                 SoapExceptionTranslator sext = new SoapExceptionTranslator(sex);
-                sext.XMLString = sex.Detail.InnerXml;
+                if (sex.Detail != null)
+                    sext.XMLString = sex.Detail.InnerXml;
                 // This doesn't seem to be used...
                 Exception genericException = sext.TranslatedException;
 
@@ -196,7 +199,8 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Action
             catch (SoapException sex)
             {
                 SoapExceptionTranslator sext = new SoapExceptionTranslator(sex);
-                sext.XMLString = sex.Detail.InnerXml;
+                if (sex.Detail != null)
+                    sext.XMLString = sex.Detail.InnerXml;
                 // This doesn't seem to be used...
                 Exception genericException = sext.TranslatedException;
 
@@ -256,7 +260,8 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Action
             catch (SoapException sex)
             {
                 SoapExceptionTranslator sext = new SoapExceptionTranslator(sex);
-                sext.XMLString = sex.Detail.InnerXml;
+                if (sex.Detail != null)
+                    sext.XMLString = sex.Detail.InnerXml;
                 Exception genericException = sext.TranslatedException;
 
                 if (sext.ClassName.Contains("TransientServerException"))

@@ -45,7 +45,8 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Action
             catch (SoapException sex)
             {
                 SoapExceptionTranslator sext = new SoapExceptionTranslator(sex);
-                sext.XMLString = sex.Detail.InnerXml;
+                if (sex.Detail != null)
+                    sext.XMLString = sex.Detail.InnerXml;
                 sext.PrependMessage("Unable to search messages on server.");
                 sext.ThrowTranslatedException();
             }
