@@ -1,5 +1,4 @@
 using System;
-using System.Net;
 using System.Text;
 using System.Threading;
 using Intuit.Spc.Foundations.Portability.Util;
@@ -8,7 +7,6 @@ using Intuit.Spc.Oip.Messaging.Client.Core.Job;
 using Intuit.Spc.Oip.Messaging.Client.Externalapi.Exception;
 using Intuit.Spc.Oip.Messaging.Client.Externalapi.Types;
 using Intuit.Spc.Oip.Messaging.Client.Protocol.Job;
-using OipServer;
 using Xunit;
 using Mgr = Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Gen.MessageMgr;
 
@@ -100,11 +98,9 @@ namespace Backend.Tests {
         [Fact]
         public void TransientServerFaultReachesTheListenerAndKeepsTheJobStored() {
             using (MessagingClient client = new MessagingClient())
-            using (HttpListener busy = new HttpListener()) {
-                client.Config.ServiceUrl = "http://127.0.0.1:" + OipServerHost.FindFreePort() + "/";
-                busy.Prefixes.Add(client.Config.ServiceUrl);
-                busy.Start();
-                new Thread(() => AnswerBusy(busy)) { IsBackground = true }.Start();
+            using (FaultServer busy = new FaultServer("<detail><ns1:TransientServerException xmlns:ns1=\"urn:x\">busy"
+                + "</ns1:TransientServerException></detail>")) {
+                client.Config.ServiceUrl = busy.Url;
                 client.StartProcessor();
 
                 RecordingListener listener = client.Send(MessagingClient.NewMessage("t1", "orders", "kept"));
@@ -115,35 +111,20 @@ namespace Backend.Tests {
             }
         }
 
-        /// <summary>Answers every call with the fault of a server that is busy for now.</summary>
-        private static void AnswerBusy(HttpListener busy) {
-            byte[] fault = Encoding.UTF8.GetBytes("<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\">"
-                + "<soap:Body><soap:Fault><faultcode>soap:Server</faultcode><faultstring>busy</faultstring><detail>"
-                + "<ns1:TransientServerException xmlns:ns1=\"urn:x\">busy</ns1:TransientServerException>"
-                + "</detail></soap:Fault></soap:Body></soap:Envelope>");
-            try {
-                while (true) {
-                    HttpListenerResponse response = busy.GetContext().Response;
-                    response.StatusCode = 500;
-                    response.ContentType = "text/xml; charset=utf-8";
-                    response.OutputStream.Write(fault, 0, fault.Length);
-                    response.Close();
-                }
-            } catch (Exception) {
-                // closed
-            }
-        }
-
         [Fact]
         public void InvalidMessageReachesTheListenerAsInvalidParameter() {
             using (MessagingClient client = new MessagingClient()) {
                 client.StartProcessor();
                 client.Send(MessagingClient.NewMessage("d1", "orders", "original"));
 
-                RecordingListener listener = client.Send(MessagingClient.NewMessage("d1", "orders", "duplicate"));
+                DeliveryJob job = new DeliveryJob(null, MessagingClient.List(MessagingClient.NewMessage("d1", "orders", "duplicate")));
+                RecordingListener listener = new RecordingListener();
+                client.Processor.RegisterJobAndListener(job, listener);
+                listener.AwaitEnd();
 
                 Assert.IsType<InvalidParameterException>(listener.Exception);
                 Assert.Equal("original", Encoding.UTF8.GetString(client.ServerMessage("d1").payload.data));
+                Waiting.Until(() => client.Processor.FindListener(job) != listener, "the failed job's listener to be released");
             }
         }
     }

@@ -124,7 +124,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Job {
 			mssg += SpcfClass.ClassNameForObject(job) + ") with listener";
 			logger.Debug(mssg);
 
-			if (mListenerMap.GetItem(job.JobId) != null) {
+			if (mListenerMap.GetItem(job) != null) {
 				string msg = "Replacing Listener for JobId " + job.JobId + ".";
 				logger.Trace(msg);
 			}

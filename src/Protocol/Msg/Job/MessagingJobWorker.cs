@@ -330,6 +330,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Job
                     {
                         smListener.NotifyException(ex);
                     }
+                    JobProcessorObject.RemoveListenerForJob(job);
                 }
                 catch (SpcfApplicationException sae)
                 {
@@ -342,6 +343,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Msg.Job
                     {
                         smListener.NotifyException(ocEx);
                     }
+                    JobProcessorObject.RemoveListenerForJob(job);
                 }
             }
         }
