@@ -66,6 +66,13 @@ namespace Backend.Tests {
             Assert.Equal(data, File.ReadAllBytes(Local("slow.bin")));
             Assert.Equal(done, File.ReadAllBytes(Local("done.bin")));
             Assert.Contains("bytes=" + partial + "-", mServer.RangeHeaders);
+
+            mServer.Serve("big.bin", 3000);
+            string big = broker.AddJob(NewJob("big.bin")).ID;
+            Job(broker, big).Files.GetItem(0).BytesTransferred = 3000000000L; // a partial file past 2 GB
+            broker.ResumeJob(big);
+            Waiting.Until(() => Job(broker, big).Status == DownloadJobStateEnum.COMPLETED, "COMPLETED");
+            Assert.Contains("bytes=3000000000-", mServer.RangeHeaders);
         }
 
         [Fact]

@@ -68,7 +68,12 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
                 runThread = null;
                 return;
             }
-            runThread = null;
+            Interlocked.Exchange(ref runThread, null);
+            // a job added after the lists were found empty saw this thread still set
+            if (!mThreadInterrupted && (mActiveJobs.Size > 0 || mSuspendedJobs.Size > 0))
+            {
+                StartThread();
+            }
         }
 
         public void ProcessDownloadJob(DownloadJobImpl currentJob)
@@ -162,10 +167,10 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
          */
         protected override void StartThread()
         {
-            if (runThread == null)
+            Thread thread = new Thread(Run);
+            if (Interlocked.CompareExchange(ref runThread, thread, null) == null)
             {
-                runThread = new Thread(Run);
-                runThread.Start();
+                thread.Start();
             }
         }
 
@@ -205,7 +210,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
             {
                 fileRequest.Proxy = proxy;
             }
-            fileRequest.AddRange(int.Parse("" + startAtByteIndex));
+            fileRequest.AddRange(startAtByteIndex);
 
             HttpWebResponse response = (HttpWebResponse)fileRequest.GetResponse();
             string contentRangeHdr = response.Headers.Get("Content-Range");
