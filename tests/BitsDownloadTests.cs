@@ -57,6 +57,7 @@ namespace Backend.Tests {
             Assert.Equal(DownloadFileStateEnum.CONTENT_ERROR, missing.State);
             Assert.Equal(unchecked((int)0x80190194), missing.ErrorCodeSpecific);
             Assert.False(job.Files.GetItem(0).IsInError());
+            Assert.Equal(DownloadJobStateEnum.READY_FOR_READ, ((DownloadJobImpl)NewBroker(mOwner).Jobs.GetItem(0)).Status);
 
             broker.FinalizeJob(id);
             Assert.Equal(good, File.ReadAllBytes(Local("good.bin")));

@@ -516,8 +516,8 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
 
                 if (remainingRetries > 0)
                 {
-                    ServiceController BITSService = new ServiceController("Background Intelligent Transfer Service");
-                    logger.Info("BITS service current status: " + BITSService.Status.ToString() + ". Sleeping for " + delayMs + "ms.");
+                    using (ServiceController BITSService = new ServiceController("Background Intelligent Transfer Service"))
+                        logger.Info("BITS service current status: " + BITSService.Status.ToString() + ". Sleeping for " + delayMs + "ms.");
                     remainingRetries = remainingRetries - 1;
                     SpcfThread.Sleep( delayMs );
                     AddBITSJob(job, remainingRetries, delayMs);
@@ -1044,17 +1044,22 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Transfer
                 retrievedJob.GetState(out bitsState);
                 switch (bitsState)
                 {
+                    case BG_JOB_STATE.BG_JOB_STATE_ERROR:
                     case BG_JOB_STATE.BG_JOB_STATE_TRANSFERRED:
                         currentJob.Status = Int.Transfer.DownloadJobStateEnum.READY_FOR_READ;
                         break;
+                    case BG_JOB_STATE.BG_JOB_STATE_CONNECTING:
                     case BG_JOB_STATE.BG_JOB_STATE_TRANSFERRING:
                         currentJob.Status = Int.Transfer.DownloadJobStateEnum.IN_PROGRESS;
                         break;
                     case BG_JOB_STATE.BG_JOB_STATE_CANCELLED:
                         currentJob.Status = Int.Transfer.DownloadJobStateEnum.FINAL_ERROR;
                         break;
-                    default:
+                    case BG_JOB_STATE.BG_JOB_STATE_SUSPENDED:
                         currentJob.Status = Int.Transfer.DownloadJobStateEnum.SUSPENDED_USER;
+                        break;
+                    default:
+                        currentJob.Status = Int.Transfer.DownloadJobStateEnum.UNKNOWN;
                         break;
                 }
 
