@@ -60,6 +60,7 @@ namespace Intuit.Spc.Oip.Messaging.Client.Protocol.Specific {
     public static string GenerateMD5(byte[] ba) {
       System.Security.Cryptography.MD5 md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
       byte[] hash = md5.ComputeHash(ba);
+      md5.Dispose();
       string hashstring = BitConverter.ToString(hash);
       hashstring = hashstring.Replace("-", "");
 
