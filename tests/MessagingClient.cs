@@ -166,6 +166,7 @@ namespace Backend.Tests {
             }
         }
     }
+
     /// <summary>Answers every call on a free loopback port with a SOAP server fault that carries the given
     /// detail element, or none.</summary>
     public sealed class FaultServer : IDisposable {
